@@ -462,7 +462,7 @@ namespace QRWriterMaker
                             {
                                 Stream fileStream = saveDialog.OpenFile();
                                 JpegEncoder fileEncoder = new JpegEncoder();
-                                fileEncoder.Quality = 100;
+                                fileEncoder.Quality = nCompress;
                                 ExtendedImage extImage = ImageExtensions.ToImage(_wtSave);
                                 fileEncoder.Encode(extImage, fileStream);
                                 fileStream.Close();
@@ -536,6 +536,11 @@ namespace QRWriterMaker
         /// <param name="e"></param>
         private void BackColorValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
+            BackRValue = Convert.ToInt32(this.sliderBackR.Value);
+            BackGValue = Convert.ToInt32(this.sliderBackG.Value);
+            BackBValue = Convert.ToInt32(this.sliderBackB.Value);
+
+            BackgroundColorShow.Fill = new SolidColorBrush(Color.FromArgb(255, Convert.ToByte(BackRValue), Convert.ToByte(BackGValue), Convert.ToByte(BackBValue)));
         }
           /// <summary>
           /// 在条码反色时，前景与背景滑动条开始滑动时触发
@@ -544,6 +549,11 @@ namespace QRWriterMaker
           /// <param name="e"></param>
         private void ForeColorValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
+            ForeRValue = Convert.ToInt32(this.sliderForeR.Value);
+            ForeGValue = Convert.ToInt32(this.sliderForeG.Value);
+            ForeBValue = Convert.ToInt32(this.sliderForeB.Value);
+
+            ForegroundColorShow.Fill = new SolidColorBrush(Color.FromArgb(255, Convert.ToByte(ForeRValue), Convert.ToByte(ForeGValue), Convert.ToByte(ForeBValue)));
         }
         #endregion
 
