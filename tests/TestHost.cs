@@ -9,6 +9,8 @@ using System.Net.Sockets;
 using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows;
+using System.Windows.Controls.Primitives;
+using System.Windows.Shapes;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using QRWriterMaker;
@@ -39,7 +41,11 @@ public static class TestHost
         AppDomain.CurrentDomain.ProcessExit += (sender, e) => portal.Kill();
         Assert.True(listening.Wait(60000), "the portal stand-in did not start");
         Environment.SetEnvironmentVariable("http_proxy", $"http://127.0.0.1:{iPort}");
+        PortalProxy = WebRequest.DefaultWebProxy;
     }
+
+    // 经 http_proxy 到达门户替身的代理
+    public static readonly IWebProxy PortalProxy;
 
     // 控制页的内容与门户接受的账号; Data.txt 与上传目录先清空
     public static MainPage Start(string strControl = "VISCOM VISCOM1", string strAccounts = "")
@@ -67,6 +73,35 @@ public static class TestHost
     }
 
     public static T Find<T>(this FrameworkElement element, string strName) => (T)element.FindName(strName);
+
+    public static void Click(FrameworkElement root, string strName) => Host.Click(root.Find<ButtonBase>(strName));
+
+    // 选一张 1600x1200 的图片: 在 800x600 的画面上显示为一半大小
+    public static void AddPicture(MainPage page)
+    {
+        Host.FileAnswers.Enqueue(MakePicture(1600, 1200));
+        Click(page, "btnAddImage");
+    }
+
+    // 按住小圆球移动 (100, 50) 后放开
+    public static void Drag(MainPage page)
+    {
+        Ellipse ellipse = page.Find<Ellipse>("ellipse");
+        Host.Mouse(ellipse, "Down", 40, 40);
+        Host.Mouse(ellipse, "Move", 140, 90);
+        Host.Mouse(ellipse, "Up", 140, 90);
+    }
+
+    // Save 打开出图设置窗体; 保存对话框回答 strFileName (null 为取消); 默认单击 OK
+    public static string SaveAs(MainPage page, string strFileName, Action<FunctionSetWindow> setting = null)
+    {
+        Click(page, "btnSave");
+        FunctionSetWindow functionDialog = Assert.IsType<FunctionSetWindow>(Assert.Single(Host.Windows));
+        string strPath = strFileName == null ? null : Path.Combine(strDir, strFileName);
+        Host.FileAnswers.Enqueue(strPath);
+        (setting ?? (window => Click(window, "OKButton")))(functionDialog);
+        return strPath;
+    }
 
     public static WriteableBitmap Preview(MainPage page) => new WriteableBitmap((BitmapSource)page.Find<System.Windows.Controls.Image>("image1").Source);
 
