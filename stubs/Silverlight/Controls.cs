@@ -120,9 +120,8 @@ namespace System.Windows.Controls
             {
                 if (_dValue == value)
                     return;
-                RoutedPropertyChangedEventArgs<double> e = new RoutedPropertyChangedEventArgs<double> { OldValue = _dValue, NewValue = value };
                 _dValue = value;
-                ValueChanged?.Invoke(this, e);
+                ValueChanged?.Invoke(this, new RoutedPropertyChangedEventArgs<double>());
             }
         }
     }

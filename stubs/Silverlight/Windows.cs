@@ -17,11 +17,7 @@ namespace System.Windows
     public delegate void StartupEventHandler(object sender, StartupEventArgs e);
     public class RoutedEventArgs : EventArgs { }
     public class StartupEventArgs : EventArgs { }
-    public class RoutedPropertyChangedEventArgs<T> : RoutedEventArgs
-    {
-        public T OldValue { get; internal set; }
-        public T NewValue { get; internal set; }
-    }
+    public class RoutedPropertyChangedEventArgs<T> : RoutedEventArgs { }
     public class SizeChangedEventArgs : RoutedEventArgs
     {
         public Size NewSize { get; internal set; }
