@@ -49,7 +49,12 @@ namespace QRWriterMaker
 
         void webClient_OpenReadCompleted(object sender, OpenReadCompletedEventArgs e)
         {
-            if (e.Error != null || new StreamReader(e.Result).ReadToEnd() != "success")
+            string strmsg = "";
+            if (e.Error == null)
+                using (StreamReader reader = new StreamReader(e.Result))
+                    strmsg = reader.ReadToEnd();
+
+            if (strmsg != "success")
             {
                 ShowMessage("Login failed: wrong user name or password.");
                 return;

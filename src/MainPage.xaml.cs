@@ -229,6 +229,7 @@ namespace QRWriterMaker
             {
                 StreamReader reader = new StreamReader(e.Result);
                 string strmsg = reader.ReadToEnd();
+                reader.Close();
 
                 FindTitle(strmsg);
             }
@@ -936,6 +937,7 @@ namespace QRWriterMaker
             {
                 StreamReader reader = new StreamReader(e.Result);
                 string strmsg = reader.ReadToEnd();
+                reader.Close();
 
                 if (strmsg == "success")
                 {
@@ -959,6 +961,11 @@ namespace QRWriterMaker
                     }
 
                 }
+            }
+            else
+            {
+                // 连接服务器失败, 显示错误信息
+                showMessageBox(e.Error.Message);
             }
 
         }
