@@ -7,7 +7,7 @@ namespace QRWriterMaker
     {
         #region Member
         // 界面上用到的字符串
-        public ResourcesStrings _ResourcesStrins = new ResourcesStrings();
+        public ResourcesStrings _ResourcesStrings = new ResourcesStrings();
         #endregion
 
         #region  初始化函数

@@ -126,7 +126,7 @@ namespace QRWriterMaker
             _EccLevel = 1;
 
             // 显示版本号
-            string strversion = (Application.Current as App)._ResourcesStrins.strVersion;
+            string strversion = (Application.Current as App)._ResourcesStrings.strVersion;
             strversion = strversion.Substring(0, strversion.Length - 1);
             for (int i = 0; i < 20; i++)
             {
@@ -178,7 +178,7 @@ namespace QRWriterMaker
             _ellipse.Fill = new SolidColorBrush(Colors.Yellow);
             _ellipse.Stroke = new SolidColorBrush(Colors.Red);
 
-            this.ImageCavans.Children.Add(_ellipse);
+            this.ImageCanvas.Children.Add(_ellipse);
             _ellipse.SetValue(Canvas.LeftProperty, 0.0);
             _ellipse.SetValue(Canvas.TopProperty, 0.0);
             _ellipse.SetValue(Canvas.ZIndexProperty, 100);
@@ -599,13 +599,13 @@ namespace QRWriterMaker
         void SaveBarCodeIntoRect()
         {
 
-            if (ImageCavans.FindName("rectBarcode") != null)
-                ImageCavans.Children.Remove(_rectBarcode);
+            if (ImageCanvas.FindName("rectBarcode") != null)
+                ImageCanvas.Children.Remove(_rectBarcode);
 
             _rectBarcode.Width = _OldbarCodeWidth / (_barCodeZoomOut);
             _rectBarcode.Height = _OldbarCodeHeight / (_barCodeZoomOut);
 
-            this.ImageCavans.Children.Add(_rectBarcode);
+            this.ImageCanvas.Children.Add(_rectBarcode);
             _rectBarcode.SetValue(Canvas.LeftProperty, _oldBarCodeLeftPos);
             _rectBarcode.SetValue(Canvas.TopProperty, _oldBarCodeTopPos);
 
@@ -629,7 +629,7 @@ namespace QRWriterMaker
         {
             if (isDown)
             {
-                Point currentPos = e.GetPosition(this.ImageCavans);
+                Point currentPos = e.GetPosition(this.ImageCanvas);
 
                 // 水印位置
                 double X = currentPos.X - _downPos.X;
@@ -694,7 +694,7 @@ namespace QRWriterMaker
         void _ellipse_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             isDown = true;
-            _downPos = e.GetPosition(this.ImageCavans);
+            _downPos = e.GetPosition(this.ImageCanvas);
 
             // 水印位置
             _leftPos = (double)((sender as FrameworkElement)).GetValue(Canvas.LeftProperty);
@@ -714,7 +714,7 @@ namespace QRWriterMaker
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void ImageCavans_SizeChanged(object sender, SizeChangedEventArgs e)
+        private void ImageCanvas_SizeChanged(object sender, SizeChangedEventArgs e)
         {
             _canvasWidth = e.NewSize.Width;
             _canvasHeight = e.NewSize.Height;
@@ -951,7 +951,7 @@ namespace QRWriterMaker
                     if (this._bIsConnectHttp == true)
                     {
 
-                        string strTips8 = (Application.Current as App)._ResourcesStrins.strLoginTips;
+                        string strTips8 = (Application.Current as App)._ResourcesStrings.strLoginTips;
                         showMessageBox(strTips8);
 
                     }

@@ -219,7 +219,7 @@ public class JobTests
         MainPage page = Start(strAccounts: "user pass\n");
         Click(page, "btnSave");
         Assert.Equal(Visibility.Visible, page.Find<StackPanel>("StackMessageBox").Visibility);
-        Assert.Equal(((App)Application.Current)._ResourcesStrins.strLoginTips, page.Find<TextBox>("MessageBoxEx").Text);
+        Assert.Equal(((App)Application.Current)._ResourcesStrings.strLoginTips, page.Find<TextBox>("MessageBoxEx").Text);
 
         // 空用户名与错误的密码: 显示消息, 单击消息后登录窗体回来
         foreach ((string strUserName, string strPassword) in new[] { ("", "pass"), ("user", "wrong"), ("user", "pass") })
