@@ -314,20 +314,13 @@ namespace QRWriterMaker
         /// <returns></returns>
         long RGB(int r, int g, int b)
         {
-            long RGB = 0;
-
-            RGB = b | (g << 8) | (r << 16) | unchecked((int)0XFF000000);
-
-            return RGB;
+            return b | (g << 8) | (r << 16) | unchecked((int)0XFF000000);
         }
 
         void ShowBarCode()
         {
 
-            int textLength = txtData.Text.Length + 1;
-            char[] a = new char[textLength * 2];
-
-            a = txtData.Text.ToCharArray();
+            char[] a = txtData.Text.ToCharArray();
             Viscomsoft.Silverlight.QRWriterLib.QRWriterLib qrWriter = new Viscomsoft.Silverlight.QRWriterLib.QRWriterLib();
 
             //条码结果
@@ -346,8 +339,8 @@ namespace QRWriterMaker
 
                 _rectBarcode.Fill = brush;
 
-                _rectBarcode.Width = (double)b.PixelWidth;
-                _rectBarcode.Height = (double)b.PixelHeight;
+                _rectBarcode.Width = b.PixelWidth;
+                _rectBarcode.Height = b.PixelHeight;
 
                 _OldbarCodeWidth = _rectBarcode.Width;
                 _OldbarCodeHeight = _rectBarcode.Height;
@@ -365,8 +358,8 @@ namespace QRWriterMaker
 
                 _rectBarcode.Fill = brush;
 
-                _rectBarcode.Width = (double)b.PixelWidth;
-                _rectBarcode.Height = (double)b.PixelHeight;
+                _rectBarcode.Width = b.PixelWidth;
+                _rectBarcode.Height = b.PixelHeight;
 
 
                 _OldbarCodeWidth = _rectBarcode.Width;
@@ -395,8 +388,8 @@ namespace QRWriterMaker
 
                 img0.Source = bmp;
 
-                img0.Width = (double)bmp.PixelWidth;
-                img0.Height = (double)bmp.PixelHeight;
+                img0.Width = bmp.PixelWidth;
+                img0.Height = bmp.PixelHeight;
 
                 WriteableBitmap bImage = new WriteableBitmap((int)_canvasHeight, (int)_canvasHeight);
                 bImage.Render(img0, translate);
@@ -638,10 +631,10 @@ namespace QRWriterMaker
 
 
                 // 条码位置
-                ((sender as FrameworkElement)).SetValue(Canvas.LeftProperty,
+                (sender as FrameworkElement).SetValue(Canvas.LeftProperty,
                       _leftPos + X);
 
-                ((sender as FrameworkElement)).SetValue(Canvas.TopProperty,
+                (sender as FrameworkElement).SetValue(Canvas.TopProperty,
                    _topPos + Y);
 
                 // 条码位置
@@ -697,11 +690,11 @@ namespace QRWriterMaker
             _downPos = e.GetPosition(this.ImageCanvas);
 
             // 水印位置
-            _leftPos = (double)((sender as FrameworkElement)).GetValue(Canvas.LeftProperty);
-            _topPos = (double)((sender as FrameworkElement)).GetValue(Canvas.TopProperty);
+            _leftPos = (double)(sender as FrameworkElement).GetValue(Canvas.LeftProperty);
+            _topPos = (double)(sender as FrameworkElement).GetValue(Canvas.TopProperty);
 
-            _leftPosBarCode = (double)(_rectBarcode.GetValue(Canvas.LeftProperty));
-            _topPosBarCode = (double)(_rectBarcode.GetValue(Canvas.TopProperty));
+            _leftPosBarCode = (double)_rectBarcode.GetValue(Canvas.LeftProperty);
+            _topPosBarCode = (double)_rectBarcode.GetValue(Canvas.TopProperty);
 
             (sender as FrameworkElement).CaptureMouse();
 
@@ -730,7 +723,7 @@ namespace QRWriterMaker
         /// </summary>
         void AdjustShowImageSize()
         {
-            if ((double)_wtSource.PixelWidth / (double)_canvasWidth > (double)_wtSource.PixelHeight / (double)_canvasHeight)
+            if ((double)_wtSource.PixelWidth / _canvasWidth > (double)_wtSource.PixelHeight / _canvasHeight)
             {
                 _ShowBitmapWidth = _canvasWidth;
                 _ShowBitmapHeight = _canvasWidth / ((double)_wtSource.PixelWidth / (double)_wtSource.PixelHeight);
@@ -748,8 +741,8 @@ namespace QRWriterMaker
             _oldBarCodeTopPos = _topApartShowHeight;
 
 
-            _leftApartRealWidthrate = (double)_wtSource.PixelWidth / (double)_ShowBitmapWidth;
-            _topApartRealHeightrate = (double)_wtSource.PixelHeight / (double)_ShowBitmapHeight;
+            _leftApartRealWidthrate = (double)_wtSource.PixelWidth / _ShowBitmapWidth;
+            _topApartRealHeightrate = (double)_wtSource.PixelHeight / _ShowBitmapHeight;
 
             //  为了保证条码的高清
             if (_leftApartRealWidthrate > _topApartRealHeightrate)
@@ -814,15 +807,15 @@ namespace QRWriterMaker
             if (isInitCompleted == false)
                 return;
 
-            if ((Slider)sender == sliderForeR)
+            if (sender == sliderForeR)
             {
                 ForeRValue = Convert.ToInt32(this.sliderForeR.Value);
             }
-            else if ((Slider)sender == sliderForeG)
+            else if (sender == sliderForeG)
             {
                 ForeGValue = Convert.ToInt32(this.sliderForeG.Value);
             }
-            else if ((Slider)sender == sliderForeB)
+            else if (sender == sliderForeB)
             {
                 ForeBValue = Convert.ToInt32(this.sliderForeB.Value);
             }
@@ -841,15 +834,15 @@ namespace QRWriterMaker
             if (isInitCompleted == false)
                 return;
 
-            if ((Slider)sender == sliderBackR)
+            if (sender == sliderBackR)
             {
                 BackRValue = Convert.ToInt32(this.sliderBackR.Value);
             }
-            else if ((Slider)sender == sliderBackG)
+            else if (sender == sliderBackG)
             {
                 BackGValue = Convert.ToInt32(this.sliderBackG.Value);
             }
-            else if ((Slider)sender == sliderBackB)
+            else if (sender == sliderBackB)
             {
                 BackBValue = Convert.ToInt32(this.sliderBackB.Value);
             }
@@ -916,11 +909,7 @@ namespace QRWriterMaker
         public void Connect(string strUserName, string strUserPassword)
         {
 
-            string strUsername = strUserName;
-            string strPassword = strUserPassword;
-
-
-            string strMid = string.Format("?username={0}&password={1}", Uri.EscapeDataString(strUsername ?? ""), Uri.EscapeDataString(strPassword ?? ""));
+            string strMid = string.Format("?username={0}&password={1}", Uri.EscapeDataString(strUserName ?? ""), Uri.EscapeDataString(strUserPassword ?? ""));
 
             string strConnectURI = "http://portal.sample-vendor.example/social-galleries/index.php/login2/" + strMid;
 
@@ -951,8 +940,7 @@ namespace QRWriterMaker
                     if (this._bIsConnectHttp == true)
                     {
 
-                        string strTips8 = (Application.Current as App)._ResourcesStrings.strLoginTips;
-                        showMessageBox(strTips8);
+                        showMessageBox((Application.Current as App)._ResourcesStrings.strLoginTips);
 
                     }
                     else
@@ -991,8 +979,6 @@ namespace QRWriterMaker
         {
             using (IsolatedStorageFile isoFile = IsolatedStorageFile.GetUserStoreForApplication())
             {
-                string[] files = isoFile.GetFileNames();
-
                 IsolatedStorageFileStream file = new IsolatedStorageFileStream("Data.txt", FileMode.OpenOrCreate, isoFile);
 
 
@@ -1068,7 +1054,7 @@ namespace QRWriterMaker
             }
             else
             {
-                fMarginMin = (double)_rectBarcode.Width / (double)_rectBarcode.Height;
+                fMarginMin = _rectBarcode.Width / _rectBarcode.Height;
             }
 
 
