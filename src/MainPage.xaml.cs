@@ -320,27 +320,27 @@ namespace QRWriterMaker
         void ShowBarCode()
         {
 
-            char[] a = txtData.Text.ToCharArray();
+            char[] chData = txtData.Text.ToCharArray();
             Viscomsoft.Silverlight.QRWriterLib.QRWriterLib qrWriter = new Viscomsoft.Silverlight.QRWriterLib.QRWriterLib();
 
             //条码结果
-            WriteableBitmap b = null;
+            WriteableBitmap wtBarcode = null;
             qrWriter.SetKey(1234);
 
-            b = qrWriter.EncodeQR(b, a, _EccLevel, cboVersion.SelectedIndex + 1, 10, fgColor, bgColor, (float)_scale, 0);
+            wtBarcode = qrWriter.EncodeQR(wtBarcode, chData, _EccLevel, cboVersion.SelectedIndex + 1, 10, fgColor, bgColor, (float)_scale, 0);
 
-            if (b == null)
+            if (wtBarcode == null)
                 return;
             if (_wtSource != null)
             {
 
                 ImageBrush brush = new ImageBrush();
-                brush.ImageSource = b;
+                brush.ImageSource = wtBarcode;
 
                 _rectBarcode.Fill = brush;
 
-                _rectBarcode.Width = b.PixelWidth;
-                _rectBarcode.Height = b.PixelHeight;
+                _rectBarcode.Width = wtBarcode.PixelWidth;
+                _rectBarcode.Height = wtBarcode.PixelHeight;
 
                 _OldbarCodeWidth = _rectBarcode.Width;
                 _OldbarCodeHeight = _rectBarcode.Height;
@@ -350,16 +350,16 @@ namespace QRWriterMaker
             }
             else
             {
-                this.image1.Source = AdjustBarcodeShowSize(b);
+                this.image1.Source = AdjustBarcodeShowSize(wtBarcode);
 
 
                 ImageBrush brush = new ImageBrush();
-                brush.ImageSource = b;
+                brush.ImageSource = wtBarcode;
 
                 _rectBarcode.Fill = brush;
 
-                _rectBarcode.Width = b.PixelWidth;
-                _rectBarcode.Height = b.PixelHeight;
+                _rectBarcode.Width = wtBarcode.PixelWidth;
+                _rectBarcode.Height = wtBarcode.PixelHeight;
 
 
                 _OldbarCodeWidth = _rectBarcode.Width;
@@ -428,9 +428,9 @@ namespace QRWriterMaker
             if ((sender as FunctionSetWindow).DialogResult == true)
             {
 
-                int nCompress = (sender as FunctionSetWindow)._iJPEGQuality;
-                int Width = (sender as FunctionSetWindow).iWidth;
-                int Height = (sender as FunctionSetWindow).iHeight;
+                int iJPEGQuality = (sender as FunctionSetWindow)._iJPEGQuality;
+                int iWidth = (sender as FunctionSetWindow).iWidth;
+                int iHeight = (sender as FunctionSetWindow).iHeight;
                 bool bisUpload = (sender as FunctionSetWindow)._bIsUpload;
                 string strNameSuffix = (sender as FunctionSetWindow)._strNameSuffix;
 
@@ -439,8 +439,8 @@ namespace QRWriterMaker
 
                     Image imgTemp = new Image();
                     imgTemp.Source = this._wtSave;
-                    imgTemp.Width = Width;
-                    imgTemp.Height = Height;
+                    imgTemp.Width = iWidth;
+                    imgTemp.Height = iHeight;
                     imgTemp.Stretch = Stretch.Uniform;
 
                     _wtSave = new WriteableBitmap(imgTemp, null);
@@ -456,7 +456,7 @@ namespace QRWriterMaker
                             {
                                 Stream fileStream = saveDialog.OpenFile();
                                 JpegEncoder fileEncoder = new JpegEncoder();
-                                fileEncoder.Quality = nCompress;
+                                fileEncoder.Quality = iJPEGQuality;
                                 ExtendedImage extImage = ImageExtensions.ToImage(_wtSave);
                                 fileEncoder.Encode(extImage, fileStream);
                                 fileStream.Close();
@@ -997,8 +997,8 @@ namespace QRWriterMaker
                     return;
                 }
 
-                int leftwatch = strUserData.IndexOf(';');
-                if (leftwatch == -1)
+                int iUserNameEnd = strUserData.IndexOf(';');
+                if (iUserNameEnd == -1)
                 {
                     Connect(strUserName, strPassword);
                     file.Dispose();
@@ -1008,12 +1008,12 @@ namespace QRWriterMaker
                     return;
                 }
 
-                strUserName = strUserData.Substring(9, leftwatch - 9);
+                strUserName = strUserData.Substring(9, iUserNameEnd - 9);
 
-                string leftRightString = strUserData.Substring(leftwatch + 1);
+                string strPasswordPart = strUserData.Substring(iUserNameEnd + 1);
 
-                int rightwatch = leftRightString.IndexOf(';');
-                if (rightwatch == -1)
+                int iPasswordEnd = strPasswordPart.IndexOf(';');
+                if (iPasswordEnd == -1)
                 {
                     Connect(strUserName, strPassword);
                     file.Dispose();
@@ -1023,7 +1023,7 @@ namespace QRWriterMaker
                     return;
                 }
 
-                strPassword = leftRightString.Substring(9, rightwatch - 9);
+                strPassword = strPasswordPart.Substring(9, iPasswordEnd - 9);
                 file.Dispose();
                 file.Close();
                 isoFile.Dispose();
@@ -1047,18 +1047,18 @@ namespace QRWriterMaker
             }
 
 
-            double fMarginMin = 0;
+            double fWidthHeightRate = 0;
             if (_wtSource != null)
             {
-                fMarginMin = (double)_wtSource.PixelWidth / (double)_wtSource.PixelHeight;
+                fWidthHeightRate = (double)_wtSource.PixelWidth / (double)_wtSource.PixelHeight;
             }
             else
             {
-                fMarginMin = _rectBarcode.Width / _rectBarcode.Height;
+                fWidthHeightRate = _rectBarcode.Width / _rectBarcode.Height;
             }
 
 
-            FunctionSetWindow functionDialog = new FunctionSetWindow(fMarginMin);
+            FunctionSetWindow functionDialog = new FunctionSetWindow(fWidthHeightRate);
             functionDialog.Show();
             functionDialog.Closed += new EventHandler(functionDialog_Closed);
 
