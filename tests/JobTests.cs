@@ -1,4 +1,4 @@
-// 每个工作 (../shared/JOBS.md 的 J1-J8) 经由宿主替身, 像用户一样操作 App
+// 每个工作经由宿主替身, 像用户一样操作 App
 using System;
 using System.IO;
 using System.IO.IsolatedStorage;
@@ -19,7 +19,7 @@ public class JobTests
     private const string strDefault = "http://www.sample-vendor.example";
 
     [Fact]
-    public void J1_Start_ShowsDefaultsAndPreviewOfDefaultText()
+    public void Start_ShowsDefaultsAndPreviewOfDefaultText()
     {
         MainPage page = Start();
         ComboBox cboVersion = page.Find<ComboBox>("cboVersion");
@@ -34,7 +34,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J2_TextAndVersion_RedrawCode_EmptyOrTooLongTextKeepsLastPicture()
+    public void TextAndVersion_RedrawCode_EmptyOrTooLongTextKeepsLastPicture()
     {
         MainPage page = Start();
         Host.Do(() => page.Find<TextBox>("txtData").Text = "Hello QR");
@@ -55,7 +55,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J2_PlusMinus_ChangeModuleSizeWithinBounds()
+    public void PlusMinus_ChangeModuleSizeWithinBounds()
     {
         MainPage page = Start();
         Click(page, "minus");
@@ -72,7 +72,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J2_ColourSliders_SwatchFollowsAndReleaseRecolours()
+    public void ColourSliders_SwatchFollowsAndReleaseRecolours()
     {
         MainPage page = Start();
         Slider sliderForeR = page.Find<Slider>("sliderForeR"), sliderBackR = page.Find<Slider>("sliderBackR");
@@ -92,7 +92,7 @@ public class JobTests
     [InlineData("VISCOM VISCOM0", Visibility.Collapsed, null)]
     [InlineData("VISCOM VISCOM0 VISCOM1 VISCOM2", Visibility.Visible, "webBrowser1")]
     [InlineData("VISCOM VISCOM3", Visibility.Visible, "webBrowser2")]
-    public void J3_ControlPage_AdBrowsersAndAdvertisement(string strControl, Visibility visibility, string strAdBrowser)
+    public void ControlPage_AdBrowsersAndAdvertisement(string strControl, Visibility visibility, string strAdBrowser)
     {
         MainPage page = Start(strControl);
         Assert.Equal(visibility, page.Find<WebBrowser>("webBrowser1").Visibility);
@@ -111,7 +111,7 @@ public class JobTests
     [Theory]
     [InlineData(true)]
     [InlineData(false)]
-    public void J3_WithoutViscomOrPortal_AddImageAndSaveDoNothing(bool bIsPortalReachable)
+    public void WithoutViscomOrPortal_AddImageAndSaveDoNothing(bool bIsPortalReachable)
     {
         WebRequest.DefaultWebProxy = bIsPortalReachable ? PortalProxy : new WebProxy("http://127.0.0.1:9");
         try
@@ -131,7 +131,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J4_AddImage_ShowsPictureWithCodeAndCentredHandle_CancelChangesNothing()
+    public void AddImage_ShowsPictureWithCodeAndCentredHandle_CancelChangesNothing()
     {
         MainPage page = Start();
         ImageSource preview = page.Find<Image>("image1").Source;
@@ -150,7 +150,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J5_DragHandle_MovesCodeAndHandleByMouseOffset()
+    public void DragHandle_MovesCodeAndHandleByMouseOffset()
     {
         MainPage page = Start();
         AddPicture(page);
@@ -162,7 +162,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J6_Save_PictureWithDraggedCode_WritesJpegWithCodeWherePlaced()
+    public void Save_PictureWithDraggedCode_WritesJpegWithCodeWherePlaced()
     {
         MainPage page = StartSignedIn();
         AddPicture(page);
@@ -178,7 +178,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J6_Save_WithoutPictureWritesCodeAlone_CancelWritesNothing()
+    public void Save_WithoutPictureWritesCodeAlone_CancelWritesNothing()
     {
         MainPage page = StartSignedIn();
         (int iWidth, int iHeight, int[] pixels) = ReadJpeg(SaveAs(page, "code.jpg"));
@@ -194,7 +194,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J6_Save_CustomSizeFollowsRatio_LowerQualityGivesSmallerFile()
+    public void Save_CustomSizeFollowsRatio_LowerQualityGivesSmallerFile()
     {
         MainPage page = StartSignedIn();
         AddPicture(page);
@@ -214,7 +214,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J7_SaveWithoutAccount_AsksForSignInAndKeepsAcceptedAccount()
+    public void SaveWithoutAccount_AsksForSignInAndKeepsAcceptedAccount()
     {
         MainPage page = Start(strAccounts: "user pass\n");
         Click(page, "btnSave");
@@ -243,7 +243,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J8_Upload_PortalKeepsReducedJpeg_RefusedUploadFails()
+    public void Upload_PortalKeepsReducedJpeg_RefusedUploadFails()
     {
         MainPage page = StartSignedIn();
         AddPicture(page);
